@@ -57,18 +57,17 @@ namespace Service_Starter
 
 
             // Now start
-            ServiceController service = new ServiceController("BackupStack");
-            // Status throws if the service still does not exist (for example, the install above
-            // failed); this line sits outside any try, so that exception ends the program
-            // unlogged.
-            if (service.Status == ServiceControllerStatus.Running)
-            { // Already running so no need to start
-                return;
-            }
-
             TimeSpan timeout;
             try
             {
+                ServiceController service = new ServiceController("BackupStack");
+                // Status throws if the service still does not exist (for example, the install above
+                // failed); the catch below logs that exception like the others.
+                if (service.Status == ServiceControllerStatus.Running)
+                { // Already running so no need to start
+                    return;
+                }
+
                 timeout = TimeSpan.FromMilliseconds(60000); // 1 minute
                 service.Start();
                 // Throws System.ServiceProcess.TimeoutException if the service has not reached
