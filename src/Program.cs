@@ -89,12 +89,14 @@ namespace Service_Starter
         {
             // OpenSubKey returns null when the service key is absent, so the SetValue below then
             // throws and is logged by the caller's catch.
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BackupStack", true);
-            key.SetValue("DelayedAutoStart", 1);
-            // Delayed start only takes effect when Start is 2 (automatic), so both values are
-            // written together.
-            key.SetValue("Start", 2); // Automatic
-            key.Flush();
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BackupStack", true))
+            {
+                key.SetValue("DelayedAutoStart", 1);
+                // Delayed start only takes effect when Start is 2 (automatic), so both values are
+                // written together.
+                key.SetValue("Start", 2); // Automatic
+                key.Flush();
+            }
         }
     }
 }
