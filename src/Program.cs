@@ -57,7 +57,6 @@ namespace Service_Starter
 
 
             // Now start
-            TimeSpan timeout;
             try
             {
                 ServiceController service = new ServiceController("BackupStack");
@@ -68,7 +67,7 @@ namespace Service_Starter
                     return;
                 }
 
-                timeout = TimeSpan.FromMilliseconds(60000); // 1 minute
+                TimeSpan timeout = TimeSpan.FromMilliseconds(60000); // 1 minute
                 service.Start();
                 // Throws System.ServiceProcess.TimeoutException if the service has not reached
                 // Running within the minute; that is logged here too.
